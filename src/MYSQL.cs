@@ -513,15 +513,14 @@ namespace brivatro
         public static void ClearAllText()
         {
 
-            Form From = new Form();
-
+            foreach (Form From in Application.OpenForms)
             foreach (Control ctrl in From.Controls)
             {
 
                 if (ctrl is TextBox || ctrl is ComboBox)
                 {
 
-                    ((TextBox)ctrl).Text = string.Empty;
+                    ctrl.Text = string.Empty;
 
                 }
 
