@@ -12,12 +12,32 @@ namespace brivatro.Tests
     public class PlainJobsTests
     {
         [Fact]
-        public void ZT_IsOneInsideMeetingHours()
+        public void ZT_IsOneInsideMeetingHoursOnly()
         {
-            TimeSpan now = DateTime.Now.TimeOfDay;
-            bool inside = (now >= new TimeSpan(7, 40, 0) && now <= new TimeSpan(12, 0, 0))
-                || (now >= new TimeSpan(14, 10, 0) && now <= new TimeSpan(18, 50, 0));
-            Assert.Equal(inside ? 1 : 0, MYSQL.ZT());
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Assert.Equal(1, ZTAt(9));
+                Assert.Equal(0, ZTAt(13));
+                Assert.Equal(1, ZTAt(16));
+                Assert.Equal(0, ZTAt(20));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        /// <summary>ZT with the time zone moved so that local time is in the given hour.</summary>
+        static int ZTAt(int hour)
+        {
+            int offset = ((hour - DateTime.UtcNow.Hour) % 24 + 24) % 24;
+            if (offset > 14)
+                offset -= 24;
+            Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
+            TimeZoneInfo.ClearCachedData();
+            return MYSQL.ZT();
         }
 
         [Fact]

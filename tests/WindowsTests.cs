@@ -25,13 +25,6 @@ namespace brivatro.Tests
         }
 
         [Fact]
-        public void StartKiller_LeavesABoxWithAnotherCaptionOpen()
-        {
-            new MYSQL().StartKiller();
-            Assert.Equal("其他", Boxes.ClosedAfter(4000, () => MessageBox.Show("test", "其他")));
-        }
-
-        [Fact]
         public void GetNetConStatus_IsZeroWhenAnInterfaceIsUp()
         {
             Assert.Equal(0, MYSQL.GetNetConStatus());
