@@ -20,11 +20,12 @@ SELECT = 0xC1
 
 def us_varchar(text):
     data = text.encode("utf-16-le")
-    return struct.pack("<H", len(text)) + data
+    return struct.pack("<H", len(data) // 2) + data
 
 
 def b_varchar(text):
-    return bytes([len(text)]) + text.encode("utf-16-le")
+    data = text.encode("utf-16-le")
+    return bytes([len(data) // 2]) + data
 
 
 def done(token, status, count=0, command=0):
@@ -104,8 +105,7 @@ class Reader:
         return struct.unpack(fmt, self.take(struct.calcsize(fmt)))[0]
 
     def skip_all_headers(self):
-        if len(self.data) >= 4 and struct.unpack_from("<I", self.data)[0] <= len(self.data):
-            self.take(struct.unpack_from("<I", self.data)[0])
+        self.take(self.unpack("<I") - 4)
 
     def text(self, chars):
         return self.take(chars * 2).decode("utf-16-le")

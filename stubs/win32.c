@@ -3,11 +3,9 @@
  * the machine's network interfaces. Built as libuser32.so and libwinInet.so, which Mono loads for
  * DllImport("user32"), ("user32.dll") and ("winInet.dll"). A window handle here is an X11 window id. */
 #include <X11/Xlib.h>
-#include <X11/Xatom.h>
 #include <ifaddrs.h>
 #include <net/if.h>
 #include <string.h>
-#include <stdlib.h>
 
 #define WM_CLOSE 0x0010
 #define AW_HIDE 0x00010000
