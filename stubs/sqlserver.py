@@ -2,7 +2,7 @@
 """Stand-in for SQL Server: a small TDS 7.4 server that hands every statement to SQLite.
 
 It speaks only the part of TDS that brivatro.MYSQL's calls use: PRELOGIN (no encryption), LOGIN7
-with SQL authentication, SQL batches and RPC sp_executesql with NVARCHAR, int and float
+with SQL authentication, SQL batches and RPC sp_executesql with NVARCHAR and int
 parameters. The T-SQL schema prefix [dbo]. is dropped; everything else goes to SQLite as it is.
 
     python3 stubs/sqlserver.py PORT DATABASE_FILE
@@ -111,37 +111,18 @@ class Reader:
         return self.take(chars * 2).decode("utf-16-le")
 
     def parameter(self):
-        """One RPC parameter: its name and its value as a Python value."""
+        """One RPC parameter, INTN or NVARCHAR: its name and its value."""
         name = self.text(self.unpack("<B"))
         self.unpack("<B")  # status flags
         kind = self.unpack("<B")
-        if kind in (0x26, 0x6D, 0x68):  # INTN, FLTN, BITN
+        if kind == 0x26:
             self.unpack("<B")
             size = self.unpack("<B")
-            raw = self.take(size)
-            if size == 0:
-                return name, None
-            if kind == 0x6D:
-                return name, struct.unpack("<d" if size == 8 else "<f", raw)[0]
-            return name, int.from_bytes(raw, "little", signed=True)
-        if kind in (0xE7, 0xEF, 0xA7, 0xAF):  # NVARCHAR, NCHAR, VARCHAR, CHAR
-            wide = kind in (0xE7, 0xEF)
-            limit = self.unpack("<H")
-            self.take(5)
-            if limit == 0xFFFF:  # (max): PLP chunks
-                if self.unpack("<Q") == 0xFFFFFFFFFFFFFFFF:
-                    return name, None
-                raw = b""
-                chunk = self.unpack("<I")
-                while chunk:
-                    raw += self.take(chunk)
-                    chunk = self.unpack("<I")
-            else:
-                size = self.unpack("<H")
-                if size == 0xFFFF:
-                    return name, None
-                raw = self.take(size)
-            return name, raw.decode("utf-16-le" if wide else "cp1252")
+            return name, int.from_bytes(self.take(size), "little", signed=True) if size else None
+        if kind == 0xE7:
+            self.take(7)  # maximum length, collation
+            size = self.unpack("<H")
+            return name, None if size == 0xFFFF else self.text(size // 2)
         raise ValueError("parameter type 0x%02X is not supported by this stand-in" % kind)
 
 
@@ -193,8 +174,6 @@ class Session(socketserver.BaseRequestHandler):
                     self.send(self.run(reader.text((len(payload) - reader.at) // 2), {}, 0xFD))
                 elif kind == 0x03:
                     self.send(self.rpc(payload))
-                elif kind == 0x06:
-                    self.send(done(0xFD, 0x20))
                 else:
                     self.send(error("message type 0x%02X is not supported by this stand-in" % kind) + done(0xFD, DONE_ERROR))
         finally:
