@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Text;
 using Xunit;
 
 namespace brivatro.Tests
@@ -57,10 +56,10 @@ namespace brivatro.Tests
         [Fact]
         public void QX_RefusesWithoutARow_WithAnExpiredEndtime_AndWithAnEndtimeThatDoesNotDecode()
         {
-            string expired = Convert.ToBase64String(Encoding.UTF8.GetBytes("2000-01-01 00:00:00"));
-            MYSQL.NonQuery("INSERT INTO [dbo].[LYY_USERQX] VALUES ('u1', 'expired', '" + expired + "'), ('u1', 'garbled', 'not a date!')");
+            // MjAwMC0wMS0wMSAwMDowMDowMA== is Base64 of "2000-01-01 00:00:00".
+            MYSQL.NonQuery("INSERT INTO [dbo].[LYY_USERQX] VALUES ('u1', 'expired', 'MjAwMC0wMS0wMSAwMDowMDowMA=='), ('u1', 'garbled', 'not a date!')");
             MYSQL.UserID = "u1";
-            Assert.Equal(expired, MYSQL.Scalar("SELECT Endtime FROM [dbo].[LYY_USERQX] WHERE FUserID='u1' AND CSname='expired'"));
+            Assert.Equal("2000-01-01 00:00:00", MD5MY.Decode(MYSQL.Scalar("SELECT Endtime FROM [dbo].[LYY_USERQX] WHERE FUserID='u1' AND CSname='expired'")));
             Assert.Equal(0, MYSQL.QX("no row"));
             Assert.Equal(0, MYSQL.QX("expired"));
             Assert.Equal(0, MYSQL.QX("garbled"));
