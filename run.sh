@@ -9,6 +9,7 @@ build() {
     mkdir -p stubs/bin
     gcc -shared -fPIC -Wall -o stubs/bin/libuser32.so stubs/win32.c -lX11
     cp stubs/bin/libuser32.so stubs/bin/libwinInet.so
+    cp stubs/bin/libuser32.so stubs/bin/libole32.so
     dotnet build tests -nologo -v q
     dotnet build examples -nologo -v q
 }

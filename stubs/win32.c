@@ -1,7 +1,10 @@
 /* Stand-in for the Windows calls that brivatro.MYSQL makes through DllImport: user32's
  * FindWindow, PostMessage and AnimateWindow on X11, and winInet's InternetGetConnectedState on
  * the machine's network interfaces. Built as libuser32.so and libwinInet.so, which Mono loads for
- * DllImport("user32"), ("user32.dll") and ("winInet.dll"). A window handle here is an X11 window id. */
+ * DllImport("user32"), ("user32.dll") and ("winInet.dll"). A window handle here is an X11 window id.
+ * Also built as libole32.so for the CoCreateInstance that Mono calls when the export creates Excel
+ * by class id: no Excel is installed, but Mono 6.8 aborts on a failing HRESULT there, so the class
+ * is handed back as an object with no interface but IUnknown, and the cast to Excel fails instead. */
 #include <X11/Xlib.h>
 #include <ifaddrs.h>
 #include <net/if.h>
@@ -107,4 +110,33 @@ int InternetGetConnectedState(int *flag, int reserved)
     if (connected && flag)
         *flag = INTERNET_CONNECTION_LAN;
     return connected;
+}
+
+static const unsigned char IID_IUnknown[16] = {0, 0, 0, 0, 0, 0, 0, 0, 0xC0, 0, 0, 0, 0, 0, 0, 0x46};
+
+typedef struct unknown { void **vtable; } unknown;
+
+static int query_interface(unknown *self, const unsigned char *iid, void **object)
+{
+    *object = memcmp(iid, IID_IUnknown, 16) == 0 ? self : NULL;
+    return *object ? 0 : (int)0x80004002; /* E_NOINTERFACE */
+}
+
+static unsigned int add_ref_or_release(unknown *self)
+{
+    (void)self;
+    return 1;
+}
+
+static void *unknown_vtable[] = {(void *)query_interface, (void *)add_ref_or_release, (void *)add_ref_or_release};
+static unknown no_excel = {unknown_vtable};
+
+int CoCreateInstance(const void *clsid, void *outer, unsigned int context, const void *iid, void **object)
+{
+    (void)clsid;
+    (void)outer;
+    (void)context;
+    (void)iid;
+    *object = &no_excel;
+    return 0;
 }
