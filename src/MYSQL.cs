@@ -373,11 +373,11 @@ namespace brivatro
             string   url ="";
             if (MYSQL.Conn02 == 1)
             {
-                url = "http://203.0.113.10:70/V5.0/json/FarmerRecords/Sms.asmx/SendMessage?User=SMS_USER_PLACEHOLDER&Password=SMS_PASSWORD_PLACEHOLDER&Mobile=" + phone + "&Message=" + Message;
+                url = "http://203.0.113.10:70/V5.0/json/FarmerRecords/Sms.asmx/SendMessage?User=SMS_USER_PLACEHOLDER&Password=SMS_PASSWORD_PLACEHOLDER&Mobile=" + Uri.EscapeDataString(phone) + "&Message=" + Uri.EscapeDataString(Message);
                  }
             if (MYSQL.Conn02 == 2)
                 url =
-                    "http://203.0.113.20:70/V5.0/json/FarmerRecords/Sms.asmx/SendMessage?User=SMS_USER_PLACEHOLDER&Password=SMS_PASSWORD_PLACEHOLDER&Mobile=" + phone + "&Message=" + Message;
+                    "http://203.0.113.20:70/V5.0/json/FarmerRecords/Sms.asmx/SendMessage?User=SMS_USER_PLACEHOLDER&Password=SMS_PASSWORD_PLACEHOLDER&Mobile=" + Uri.EscapeDataString(phone) + "&Message=" + Uri.EscapeDataString(Message);
 
 
                 WebRequest request = WebRequest.Create(url);
@@ -443,11 +443,11 @@ namespace brivatro
                 string url = "";
                 if (MYSQL.Conn02 == 1)
                 {
-                    url = "http://203.0.113.10:70/V5.0/json/FarmerRecords/Sms.asmx/SendMessage?User=SMS_USER_PLACEHOLDER&Password=SMS_PASSWORD_PLACEHOLDER&Mobile=" + phone + "&Message=" + Message;
+                    url = "http://203.0.113.10:70/V5.0/json/FarmerRecords/Sms.asmx/SendMessage?User=SMS_USER_PLACEHOLDER&Password=SMS_PASSWORD_PLACEHOLDER&Mobile=" + Uri.EscapeDataString(phone) + "&Message=" + Uri.EscapeDataString(Message);
                 }
                 if (MYSQL.Conn02 == 2)
                     url =
-                        "http://203.0.113.20:70/V5.0/json/FarmerRecords/Sms.asmx/SendMessage?User=SMS_USER_PLACEHOLDER&Password=SMS_PASSWORD_PLACEHOLDER&Mobile=" + phone + "&Message=" + Message;
+                        "http://203.0.113.20:70/V5.0/json/FarmerRecords/Sms.asmx/SendMessage?User=SMS_USER_PLACEHOLDER&Password=SMS_PASSWORD_PLACEHOLDER&Mobile=" + Uri.EscapeDataString(phone) + "&Message=" + Uri.EscapeDataString(Message);
 
 
 
@@ -554,7 +554,7 @@ namespace brivatro
                     saveOpenFileDialog.DefaultExt = "xlsx";
                     saveOpenFileDialog.Filter = "Excel文件|*.xlsx";
                     saveOpenFileDialog.FileName = fileName; //设置默认文件名
-                    saveOpenFileDialog.ShowDialog(); //显示保存文件对话框
+                    if (saveOpenFileDialog.ShowDialog() != DialogResult.OK) return; //显示保存文件对话框
                     FSaveFileName = saveOpenFileDialog.FileName; //获取文件名，包括路径
                     // A name without a dot ends the export silently, before Excel is started.
                     int FileExt1 = FSaveFileName.IndexOf(".");
@@ -623,9 +623,11 @@ namespace brivatro
                         }
                         catch (Exception ex)
                         {
-                            // A failed save is reported here, but the code still quits Excel and
-                            // then shows the success message below.
+                            // A failed save is reported here; Excel is quit and the success
+                            // message below is not shown.
                             MessageBox.Show("导出文件时出错,文件可能正被打开！\n" + ex.Message);
+                            myExcel.Quit();
+                            return;
                         }
                     }
                     // Quit ends the Excel process. The forced collection then releases the COM
@@ -828,17 +830,19 @@ namespace brivatro
             try //捕捉异常
             {
                 MYSQL aU = new MYSQL();
-                SqlConnection aConn = new SqlConnection(Conn01); //初始化连接器
-                aConn.Open(); //打开连接器
-                SqlCommand aSqlComm = new SqlCommand(Tsql, aConn); //初始化命令器,Tsql：需要执行的SQL语句，aConn：连接器
-                aSqlComm.CommandTimeout = 720; //设置管理超时时间为720s
-                // Returns the affected-row count. For statements that affect no rows directly, SQL
-                // Server reports -1.
-                var Iresult = Convert.ToInt32(aSqlComm.ExecuteNonQuery()); //执行，返回受影响的行数
-                aConn.Dispose();
-                aConn.Close();
+                using (SqlConnection aConn = new SqlConnection(Conn01)) //初始化连接器
+                {
+                    aConn.Open(); //打开连接器
+                    SqlCommand aSqlComm = new SqlCommand(Tsql, aConn); //初始化命令器,Tsql：需要执行的SQL语句，aConn：连接器
+                    aSqlComm.CommandTimeout = 720; //设置管理超时时间为720s
+                    // Returns the affected-row count. For statements that affect no rows directly, SQL
+                    // Server reports -1.
+                    var Iresult = Convert.ToInt32(aSqlComm.ExecuteNonQuery()); //执行，返回受影响的行数
+                    aConn.Dispose();
+                    aConn.Close();
 
-                return Iresult; //返回受影响的行数
+                    return Iresult; //返回受影响的行数
+                }
             }
             catch //捕获异常
             {
@@ -857,15 +861,17 @@ namespace brivatro
         {
             try //捕捉异常
             {
-                SqlConnection aConn = new SqlConnection(Conn01); //初始化连接器Conn01
-                aConn.Open(); //打开连接器
-                SqlCommand aComm = new SqlCommand(Tsql, aConn); //初始化命令器
-                aComm.CommandTimeout = 720; //设置管理超时720s
-                // A null or DBNull result becomes an empty string, not " -1".
-                string strmac = Convert.ToString(aComm.ExecuteScalar()); //执行并返回查询结果中的第一行第一列
-                aConn.Dispose();
-                aConn.Close();
-                return strmac; //返回结果
+                using (SqlConnection aConn = new SqlConnection(Conn01)) //初始化连接器Conn01
+                {
+                    aConn.Open(); //打开连接器
+                    SqlCommand aComm = new SqlCommand(Tsql, aConn); //初始化命令器
+                    aComm.CommandTimeout = 720; //设置管理超时720s
+                    // A null or DBNull result becomes an empty string, not " -1".
+                    string strmac = Convert.ToString(aComm.ExecuteScalar()); //执行并返回查询结果中的第一行第一列
+                    aConn.Dispose();
+                    aConn.Close();
+                    return strmac; //返回结果
+                }
             }
             catch //包含异常
             {
@@ -890,22 +896,24 @@ namespace brivatro
             {
 
 
-                SqlConnection conn = new SqlConnection(Conn01); //原conn
-                conn.Open();
-                SqlCommand comm = new SqlCommand(Tsql, conn);
-                SqlDataReader drd = comm.ExecuteReader();
-                List<string> shuzu = new List<string>();
-
-                while (drd.Read())
+                using (SqlConnection conn = new SqlConnection(Conn01)) //原conn
                 {
-                    // Only column 0 of each row is kept, in reader order. Duplicates are not
-                    // removed, and DBNull becomes an empty string.
-                    shuzu.Add(drd[0].ToString());
+                    conn.Open();
+                    SqlCommand comm = new SqlCommand(Tsql, conn);
+                    SqlDataReader drd = comm.ExecuteReader();
+                    List<string> shuzu = new List<string>();
+
+                    while (drd.Read())
+                    {
+                        // Only column 0 of each row is kept, in reader order. Duplicates are not
+                        // removed, and DBNull becomes an empty string.
+                        shuzu.Add(drd[0].ToString());
+                    }
+                    drd.Close();
+                    conn.Dispose();
+                    conn.Close();
+                    return shuzu;
                 }
-                drd.Close();
-                conn.Dispose();
-                conn.Close();
-                return shuzu;
 
             }
             catch
@@ -957,10 +965,9 @@ namespace brivatro
 
         public static bool IsHandset(string str_handset)
         {
-            // The pattern is anchored only at the start. It needs one or more '1', then one or
-            // more characters from the class (the comma is literal), then 9 digits. "13812345678"
-            // matches, and so does any longer string with that prefix.
-            return System.Text.RegularExpressions.Regex.IsMatch(str_handset, @"^[1]+[3,5,4,6,7,8,9]+\d{9}");
+            // The pattern is anchored at both ends: a '1', one character from the class (the comma
+            // is literal), then 9 digits. "13812345678" matches; a longer string does not.
+            return System.Text.RegularExpressions.Regex.IsMatch(str_handset, @"^[1][3,5,4,6,7,8,9]\d{9}$");
         }
         #endregion
         #region 属性：加载图片
@@ -1174,15 +1181,15 @@ namespace brivatro
                 if (key != null)
                 {
                     Object obj = key.GetValue("");
-                    string s = obj.ToString();
+                    string s = obj.ToString().TrimStart('"');
                     int stop = s.IndexOf(".exe", StringComparison.Ordinal);
                     if (stop == -1)
                     {
                         stop = s.IndexOf(".EXE", StringComparison.Ordinal);
                     }
-                    // The value is assumed to start with a quote. For "\"C:\b.exe\" %1", stop is 5
-                    // and Substring(1, 8) gives C:\b.exe.
-                    var defaultBrowserPath = s.Substring(1, stop + 3);
+                    // A leading quote is trimmed above. For "\"C:\b.exe\" %1" and "C:\b.exe %1", stop
+                    // is 4 and Substring(0, 8) gives C:\b.exe.
+                    var defaultBrowserPath = s.Substring(0, stop + 4);
                     // Process.Start can return null without throwing when no new process is
                     // started. Each fallback is then tried in turn.
                     var app = Process.Start(defaultBrowserPath, url);

@@ -41,6 +41,9 @@ namespace brivatro.Tests
             Assert.Null(Boxes.ClosedAfter(10000, () => result = MYSQL.RTXXTZ("13800000001", "验证码 1234")));
             Assert.StartsWith("发送成功,", result);
             Assert.Contains("13800000001\t验证码 1234", Sent());
+            // &, # and + in the text reach the service as they are.
+            Assert.Null(Boxes.ClosedAfter(10000, () => result = MYSQL.RTXXTZ("13800000001", "A&B=1 #2 +3")));
+            Assert.Contains("13800000001\tA&B=1 #2 +3\n", Sent());
         }
 
         [Fact]
@@ -59,6 +62,8 @@ namespace brivatro.Tests
         {
             Assert.Null(Boxes.ClosedAfter(10000, () => MYSQL.XXTZ("13900000002", "会议通知")));
             Assert.Contains("13900000002\t会议通知", Sent());
+            Assert.Null(Boxes.ClosedAfter(10000, () => MYSQL.XXTZ("13900000002", "A&B=1 #2 +3")));
+            Assert.Contains("13900000002\tA&B=1 #2 +3\n", Sent());
         }
 
         [Fact]

@@ -65,6 +65,19 @@ namespace brivatro.Tests
         }
 
         [Fact]
+        public void ExplortEXcel_WhenItsSaveDialogIsCancelled_ExportsNothing()
+        {
+            DataGridView grid = new DataGridView();
+            grid.Columns.Add("a", "A");
+            grid.Rows.Add("1");
+            string dialog = null;
+            // The dialog is closed, so cancelled, after 1 s; a box that the export still shows is
+            // closed after 3 s.
+            Assert.Null(Boxes.ClosedAfter(3000, () => dialog = Boxes.ClosedAfter(1000, () => MYSQL.ExplortEXcel("export.xlsx", grid))));
+            Assert.NotNull(dialog);
+        }
+
+        [Fact]
         public void ExplortEXcel_SaveFileName_ReportsThatExcelCannotBeCreated()
         {
             DataGridView grid = new DataGridView();
