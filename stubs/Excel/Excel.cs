@@ -1,8 +1,8 @@
 // Stand-in for Excel's interop types (Microsoft.Office.Interop.Excel), declaring only what
 // MYSQL.ExplortEXcel and MYSQL.ExplortEXcel_SaveFileName use. Excel is a host program and is not
 // rebuilt: nothing here implements these interfaces, and under Mono there is no COM, so the
-// export's creation of Excel (through stubs/win32.c's CoCreateInstance) throws and ends in its own
-// catch. These types only let the code build.
+// export's cast to Excel.Application of what stubs/win32.c's CoCreateInstance hands back throws
+// and ends in its own catch. These types only let the code build.
 namespace Microsoft.Office.Interop.Excel
 {
     public interface Application
