@@ -287,14 +287,14 @@ namespace brivatro
             // Encoding.ASCII turns every non-ASCII character into '?', so different non-ASCII
             // inputs of the same length hash alike.
             byte[] encryptedBytes = sha1Provider.ComputeHash(Encoding.ASCII.GetBytes(inputString));
-            StringBuilder stringBuider = new StringBuilder();
+            StringBuilder stringBuilder = new StringBuilder();
             for (int i = 0; i < encryptedBytes.Length; i++)
             {
                 // "x2" writes two lowercase hex digits per byte, giving 40 characters for the
                 // 20-byte SHA-1 digest.
-                stringBuider.AppendFormat("{0:x2}", encryptedBytes[i]);
+                stringBuilder.AppendFormat("{0:x2}", encryptedBytes[i]);
             }
-            return stringBuider.ToString();
+            return stringBuilder.ToString();
         }
 
         #endregion
@@ -513,8 +513,8 @@ namespace brivatro
         public static void ClearAllText()
         {
 
-            foreach (Form From in Application.OpenForms)
-            foreach (Control ctrl in From.Controls)
+            foreach (Form form in Application.OpenForms)
+            foreach (Control ctrl in form.Controls)
             {
 
                 if (ctrl is TextBox || ctrl is ComboBox)
@@ -867,10 +867,10 @@ namespace brivatro
                     SqlCommand aComm = new SqlCommand(Tsql, aConn); //初始化命令器
                     aComm.CommandTimeout = 720; //设置管理超时720s
                     // A null or DBNull result becomes an empty string, not " -1".
-                    string strmac = Convert.ToString(aComm.ExecuteScalar()); //执行并返回查询结果中的第一行第一列
+                    string result = Convert.ToString(aComm.ExecuteScalar()); //执行并返回查询结果中的第一行第一列
                     aConn.Dispose();
                     aConn.Close();
-                    return strmac; //返回结果
+                    return result; //返回结果
                 }
             }
             catch //包含异常
