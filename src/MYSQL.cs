@@ -121,10 +121,10 @@ namespace brivatro
         {
             DateTime dtm = DateTime.Now;
 
-            String time1 = DateTime.Now.ToShortDateString().ToString() + " 07:40:00";
-            String time2 = DateTime.Now.ToShortDateString().ToString() + " 12:00:00";
-            String time3 = DateTime.Now.ToShortDateString().ToString() + " 14:10:00";
-            String time4 = DateTime.Now.ToShortDateString().ToString() + " 18:50:00"; 
+            String time1 = DateTime.Now.ToShortDateString() + " 07:40:00";
+            String time2 = DateTime.Now.ToShortDateString() + " 12:00:00";
+            String time3 = DateTime.Now.ToShortDateString() + " 14:10:00";
+            String time4 = DateTime.Now.ToShortDateString() + " 18:50:00"; 
 
             // Both ranges include their ends. 07:40:00 and 18:50:00 count as inside, while
             // 12:00:01 to 14:09:59 is outside. The time strings are built from the short date and
@@ -224,10 +224,7 @@ namespace brivatro
                 e = "55",
                 f = DateTime.Now
             };
-            string jsonData = JsonConvert.SerializeObject(B);
-
-
-            return jsonData;
+            return JsonConvert.SerializeObject(B);
 
 
         }
@@ -242,7 +239,6 @@ namespace brivatro
         public static string JXjson(string Fuid)
         {
             JObject o = JObject.Parse(Fuid);
-            int count = o.Count; //获得键值数量
             string RUID = string.Empty;
             foreach (KeyValuePair<string, JToken> item in o)
             {
@@ -263,10 +259,8 @@ namespace brivatro
 
         public static DataTable LocationDT(int Fnumber)//根据地图ID获取指定ID的地图的圆心坐标
         {
-            DataTable aDataTable = new DataTable();
             // Fnumber is an int, so the concatenated text is always a plain number.
-            aDataTable = MYSQL.dt(@"SELECT [Location_X],[Location_Y]   FROM [dbo].[T_DSJ_DXPT_Location_config] where  ID=" + Fnumber);
-            return aDataTable;
+            return MYSQL.dt(@"SELECT [Location_X],[Location_Y]   FROM [dbo].[T_DSJ_DXPT_Location_config] where  ID=" + Fnumber);
 
         }
 
@@ -548,7 +542,6 @@ namespace brivatro
                 if (myDGV.Rows.Count > 0)
                 {
                     String FSaveFileName = "";
-                    bool isxls = false;
                     SaveFileDialog saveOpenFileDialog = new SaveFileDialog();
 
                     saveOpenFileDialog.DefaultExt = "xlsx";
@@ -557,11 +550,7 @@ namespace brivatro
                     if (saveOpenFileDialog.ShowDialog() != DialogResult.OK) return; //显示保存文件对话框
                     FSaveFileName = saveOpenFileDialog.FileName; //获取文件名，包括路径
                     // A name without a dot ends the export silently, before Excel is started.
-                    int FileExt1 = FSaveFileName.IndexOf(".");
-                    if (FileExt1 >= 0)
-                    {
-                    }
-                    else
+                    if (FSaveFileName.IndexOf(".") < 0)
                     {
                         return;
                     }
@@ -663,13 +652,7 @@ namespace brivatro
             {
                 if (myDGV.Rows.Count > 0)
                 {
-                    string SaveFileName = FSaveFileName;
-
-                    int FileExt1 = SaveFileName.IndexOf(".");
-                    if (FileExt1 >= 0)
-                    {
-                    }
-                    else
+                    if (FSaveFileName.IndexOf(".") < 0)
                     {
                         return;
                     }
@@ -737,7 +720,6 @@ namespace brivatro
             {
                 MessageBox.Show(ex.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            ;
         }
         #endregion
 
@@ -829,7 +811,6 @@ namespace brivatro
             //执行增删改操作
             try //捕捉异常
             {
-                MYSQL aU = new MYSQL();
                 using (SqlConnection aConn = new SqlConnection(Conn01)) //初始化连接器
                 {
                     aConn.Open(); //打开连接器
@@ -837,7 +818,7 @@ namespace brivatro
                     aSqlComm.CommandTimeout = 720; //设置管理超时时间为720s
                     // Returns the affected-row count. For statements that affect no rows directly, SQL
                     // Server reports -1.
-                    var Iresult = Convert.ToInt32(aSqlComm.ExecuteNonQuery()); //执行，返回受影响的行数
+                    var Iresult = aSqlComm.ExecuteNonQuery(); //执行，返回受影响的行数
                     aConn.Dispose();
                     aConn.Close();
 
@@ -877,8 +858,7 @@ namespace brivatro
             {
                 // The failure value has a leading space: " -1", not "-1". Callers that compare
                 // text must match it exactly.
-                string strmac = " -1"; //
-                return strmac; //返回-1
+                return " -1"; //返回-1
             }
         }
 
@@ -918,10 +898,8 @@ namespace brivatro
             }
             catch
             {
-                List<string> shuzu = new List<string>();
-
                 // Failure gives an empty list, the same as a query with no rows.
-                return shuzu;
+                return new List<string>();
             }
         }
 
@@ -1046,8 +1024,7 @@ namespace brivatro
             Console.WriteLine("差异步骤：" + dif[len1, len2]);
             // The distance is scaled by the longer length. "kitten" against "sitting" gives
             // distance 3, so 1 - 3/7 ≈ 0.571. Two empty strings give 0/0, which is NaN.
-            float i2 = 1 - (float)dif[len1, len2] / Math.Max(str1.Length, str2.Length);
-            return i2;
+            return 1 - (float)dif[len1, len2] / Math.Max(str1.Length, str2.Length);
         }
         #endregion
 
@@ -1062,8 +1039,7 @@ namespace brivatro
             Image img = ReduceSize();
             byte[] grayValues = ReduceColor(img);
             byte avg = CalcAverage(grayValues);
-            string reslut = ComputeBits(grayValues, avg);
-            return reslut;
+            return ComputeBits(grayValues, avg);
         }
         #endregion
 
@@ -1078,8 +1054,7 @@ namespace brivatro
         {
             // The default 8×8 thumbnail yields 64 gray values, so GetHash returns a 64-character
             // string of '0' and '1'.
-            Image img = SourceImg.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
-            return img;
+            return SourceImg.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
         }
         #endregion
 
@@ -1180,8 +1155,7 @@ namespace brivatro
                 RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command\");
                 if (key != null)
                 {
-                    Object obj = key.GetValue("");
-                    string s = obj.ToString().TrimStart('"');
+                    string s = key.GetValue("").ToString().TrimStart('"');
                     int stop = s.IndexOf(".exe", StringComparison.Ordinal);
                     if (stop == -1)
                     {
