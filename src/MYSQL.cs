@@ -591,13 +591,11 @@ namespace brivatro
                     }
                     mySheet.Columns.EntireColumn.AutoFit();//列宽自适应
                     mySheet.Rows.RowHeight = 20;
-                    // An XlVAlign value is assigned to a horizontal alignment property. Only the
-                    // numeric value reaches Excel.
-                    mySheet.Rows.HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
+                    mySheet.Rows.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
                     mySheet.Rows.Font.Name = "微软雅黑";
                     mySheet.Rows[1].RowHeight = 25;
                     mySheet.Rows[1].Font.Bold = true;
-                    mySheet.Rows[1].Font.size = 12;
+                    mySheet.Rows[1].Font.Size = 12;
                     if (FSaveFileName != "")
                     {
                         try
@@ -687,11 +685,11 @@ namespace brivatro
                     }
                     mySheet.Columns.EntireColumn.AutoFit();//列宽自适应
                     mySheet.Rows.RowHeight = 20;
-                    mySheet.Rows.HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
+                    mySheet.Rows.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
                     mySheet.Rows.Font.Name = "微软雅黑";
                     mySheet.Rows[1].RowHeight = 25;
                     mySheet.Rows[1].Font.Bold = true;
-                    mySheet.Rows[1].Font.size = 12;
+                    mySheet.Rows[1].Font.Size = 12;
                     if (FSaveFileName != "")
                     {
                         try

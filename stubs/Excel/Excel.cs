@@ -50,8 +50,8 @@ namespace Microsoft.Office.Interop.Excel
         xlWBATWorksheet = -4167
     }
 
-    public enum XlVAlign
+    public enum XlHAlign
     {
-        xlVAlignCenter = -4108
+        xlHAlignCenter = -4108
     }
 }
