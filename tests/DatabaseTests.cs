@@ -7,8 +7,8 @@ using Xunit;
 namespace brivatro.Tests
 {
     /// <summary>
-    /// Jobs that run through the SQL Server stand-in (stubs/sqlserver.py), which the README's test
-    /// command starts on a fresh database and names in BRIVATRO_CONN01.
+    /// Helpers that run through the SQL Server stand-in (stubs/sqlserver.py), which the README's
+    /// test command starts on a fresh database and names in BRIVATRO_CONN01.
     /// </summary>
     public class DatabaseTests
     {

@@ -7,9 +7,9 @@ using Xunit;
 namespace brivatro.Tests
 {
     /// <summary>
-    /// Jobs that run through the web service stand-in (stubs/smsapi.py, reached through http_proxy,
-    /// with its outbox in BRIVATRO_OUTBOX) and the browser stand-in (stubs/browser.exe, logging to
-    /// BROWSER_LOG).
+    /// Helpers that run through the web service stand-in (stubs/smsapi.py, reached through
+    /// http_proxy, with its outbox in BRIVATRO_OUTBOX) and the browser stand-in (stubs/browser.exe,
+    /// logging to BROWSER_LOG).
     /// </summary>
     public class WebServiceTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace brivatro.Tests
 {
-    /// <summary>Jobs that run through the user32 and wininet stand-in (stubs/win32.c).</summary>
+    /// <summary>Helpers that run through the user32 and wininet stand-in (stubs/win32.c).</summary>
     public class WindowsTests
     {
         /// <summary>Arms StartKiller as XXTZ does, then times the call; a box left open is closed after 10 s.</summary>

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace brivatro.Tests
 {
-    public class PlainJobsTests
+    public class HelperTests
     {
         [Fact]
         public void ZT_IsOneInsideMeetingHoursOnly()
